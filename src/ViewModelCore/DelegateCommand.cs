@@ -1,0 +1,48 @@
+using System;
+using System.Windows.Input;
+
+namespace TouchDesigner.ViewModelCore
+{
+    /// <summary>
+    /// ICommand adapter that converts the untyped command parameter to T before calling the
+    /// delegates.
+    /// </summary>
+    public class DelegateCommand<T> : ICommand
+    {
+        private readonly Predicate<T> _canExecute;
+        private readonly Action<T> _execute;
+
+        public event EventHandler CanExecuteChanged;
+
+        public DelegateCommand(Action<T> execute) : this(execute, null)
+        {
+        }
+
+        public DelegateCommand(Action<T> execute, Predicate<T> canExecute)
+        {
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            // With no predicate the command can always execute. A null parameter becomes
+            // default(T). Any other value goes through Convert.ChangeType, which throws if it
+            // cannot convert, such as the string "abc" to int.
+            return _canExecute == null || _canExecute(parameter != null ? (T)Convert.ChangeType(parameter, typeof(T)) : default(T));
+        }
+
+        public void Execute(object parameter)
+        {
+            _execute(parameter != null ? (T)Convert.ChangeType(parameter, typeof(T)) : default(T));
+        }
+
+        /// <summary>
+        /// Bound controls query CanExecute again when this event fires.
+        /// </summary>
+        public void RaiseCanExecuteChanged()
+        {
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
