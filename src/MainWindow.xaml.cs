@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.ComponentModel;
 using System.IO.MemoryMappedFiles;
-using Microsoft.WindowsAPICodePack.Shell;
 using TouchDesigner.Helper;
 using System.Windows.Media.Effects;
 

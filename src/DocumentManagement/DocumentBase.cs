@@ -42,6 +42,10 @@ namespace TouchDesigner.DocumentManagement
             return _changed;
         }
 
+        public abstract bool OnNewDocument(string filePath, bool formatBinary = false);
+
+        public abstract void Serialize(Serializer serializer);
+
         public DocumentBase()
         {
             Changed = false;

@@ -7,6 +7,7 @@ namespace TouchDesigner.UndoRedo
         NoChange,
         Add,
         Delete,
+        Change,
     };
 
     /// <summary>

@@ -21,8 +21,8 @@ namespace TouchDesigner.Validation
 
         // Validation for PosX of any item.
         public static Boolean ValidateAndFixItemVisibilityHorz(ref double itemPosX, double itemWidth, 
-                                                               double minVisibleWidth, double containerWidth, double borderWidth,
-                                                               Boolean makeValid, ErrorInfo error)
+                                                               double minVisibleWidth, double containerWidth, double borderWidth = 0,
+                                                               Boolean makeValid = true, ErrorInfo error = null)
         {
             // Language has to be set first, even though the messages do not use it.
             if (Language == null)
@@ -60,8 +60,8 @@ namespace TouchDesigner.Validation
         /// makes the allowed PosY range -40 to 590.
         /// </summary>
         public static Boolean ValidateAndFixItemVisibilityVert(ref double itemPosY, double itemHeight,
-                                                               double minVisibleHeight, double containerHeight, double borderHeight,
-                                                               Boolean makeValid, ErrorInfo error)
+                                                               double minVisibleHeight, double containerHeight, double borderHeight = 0,
+                                                               Boolean makeValid = true, ErrorInfo error = null)
         {
 
             var validated = true; 

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace ViewModelCore
+namespace TouchDesigner.ViewModelCore
 {
     public interface IViewModel : INotifyPropertyChanged
     {

@@ -1,7 +1,6 @@
 using TouchDesigner.DocumentManagement;
 using TouchDesigner.Helper;
 using TouchDesigner.Models;
-using TouchDesigner.TouchControls;
 using TouchDesigner.ViewModelCore;
 using TouchDesigner.Views;
 

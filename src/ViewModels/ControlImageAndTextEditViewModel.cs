@@ -8,10 +8,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Xml.Serialization;
 using System.Windows.Input;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
-using TouchDesigner.UserControls;
-using TouchDesigner.UserDialogs;
 using TouchDesigner.ViewModelCore;
 
 using TouchDesigner.Helper;

@@ -21,7 +21,7 @@ namespace TouchDesigner.ViewModels
         /// </summary>
         [TypeConverter.LocalizedDescription("SliderView", typeof(EnumResources))]        ControlItemSliderView,
         [Description("Bargraph")]           ControlItemBargraph,
-        [TypeConverter.LocalizedDescription("PrirorioSwTime", typeof(EnumResources))]         ControlItemSwTime,
+        [TypeConverter.LocalizedDescription("IsygltSwTime", typeof(EnumResources))]         ControlItemSwTime,
         [Description("Color Button")]       ControlItemColorButton,
         [Description("Color Edit")]         ControlItemColorEdit,
         [Description("Link Menu")]          ControlItemLinkMenu,

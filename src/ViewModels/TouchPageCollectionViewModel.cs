@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using TouchDesigner.Commands;
 using TouchDesigner.DocumentManagement;
 using TouchDesigner.Helper;
 using TouchDesigner.Models;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using TouchDesigner.Helpers;
 using TouchDesigner.Models;
 
 namespace TouchDesigner.ViewModels

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
-using TouchDesigner.Commands;
 using TouchDesigner.DocumentManagement;
 using TouchDesigner.Helper;
 using TouchDesigner.Models;

@@ -60,7 +60,7 @@ namespace TouchDesigner.ViewModels
                     SetProperty(ref preselectedViewModel, value);
                     // Picking a real type from the combo creates the item at once; picking the
                     // StaticNone entry only clears the pending-create flag.
-                    if (preselectedViewModel != null && preselectedViewModel.StaticModelType != StaticItemType.StaticNone)
+                    if (preselectedViewModel != null && preselectedViewModel.StaticModelType != StaticItemType.StaticItemNone)
                     {
                         createNewInitialized = true;
                         CreateItem();
@@ -250,7 +250,7 @@ namespace TouchDesigner.ViewModels
                 return;
 
             staticType = vm.StaticModelType;
-            if (staticType != StaticItemType.StaticNone)
+            if (staticType != StaticItemType.StaticItemNone)
             {
                 if (this.StaticItemCreateDelegate != null)
                     this.StaticItemCreateDelegate(staticType);

@@ -549,11 +549,9 @@ namespace TouchDesigner.Windows
             || projectFilePath.EndsWith(Globals.DocumentAutoFileExt2)
             || projectFilePath.EndsWith(Globals.DocumentAutoFileExt3)) // project save file!
             {
-                // Backup files end in one of three auto-save extensions, which are assumed to be 5
-                // characters long, including the dot. Only that many characters are cut off before
-                // the regular project extension is appended. A backup extension of any other
-                // length would leave part of it behind, or eat into the file name.
-                projectFilePath = projectFilePath.Substring(0, (projectFilePath.Length - 5)); // strip extension len = 5
+                // Backup files end in one of three auto-save extensions of the same length. That
+                // extension is cut off before the regular project extension is appended.
+                projectFilePath = projectFilePath.Substring(0, (projectFilePath.Length - Globals.DocumentAutoFileExt1.Length)); // strip extension
                 projectFilePath += Globals.DocumentFileExt;
             }
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
-using TouchDesigner.Enums;
 using TouchDesigner.Helper;
 using TouchDesigner.Models;
 using TouchDesigner.ViewModelCore;

@@ -7,7 +7,6 @@ using TouchDesigner.Helper;
 using TouchDesigner.Models;
 using TouchDesigner.ViewModelCore;
 using TouchDesigner.Validation;
-using TouchDesigner.Enums;
 
 namespace TouchDesigner.Controls.ViewModels
 {

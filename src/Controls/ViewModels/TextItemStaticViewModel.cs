@@ -5,7 +5,6 @@ using System.Windows.Media.Imaging;
 
 using TouchDesigner.Helper;
 using TouchDesigner.Models;
-using TouchDesigner.Enums;
 
 namespace TouchDesigner.Controls.ViewModels
 {
