@@ -444,6 +444,7 @@ namespace TouchDesigner.Windows
                         pageColVm.PageDeleteDelegate = new TouchPageCollectionViewModel.TouchPageDeleteHandler(vm.DeleteTouchPage);
                         pageColVm.PageCopyDelegate = new TouchPageCollectionViewModel.TouchPageCopyHandler(vm.CreateTouchPages);
                         pageColVm.PagePasteDelegate = new TouchPageCollectionViewModel.TouchPagePasteHandler(vm.PasteTouchPages);
+                        pageColVm.CommandHandler += vm.TouchPageCollectionVM_CommandHandler;
                         pageColVm.Document = doc;
                     }
 
@@ -568,6 +569,7 @@ namespace TouchDesigner.Windows
 
             if (doc.OnSaveDocument(srcPath, saveAs) == true)
             {
+                vm.IsProjectSaved = true;
                 if (isNewFile || saveAs)
                 {
                     this.Title = this.BuildAppTitle(vm.Document);
@@ -624,9 +626,9 @@ namespace TouchDesigner.Windows
                 {
                     DelPostSaveAs del = doc.PostSaveAsDocument;
                     AsyncCallback cb = new AsyncCallback(this.PostSaveAsCopyCallback);
-                    // BeginInvoke on a delegate runs PostSaveAsDocument on a thread-pool thread.
-                    // The callback is then invoked on that thread, not on the UI thread.
-                    IAsyncResult ar = del.BeginInvoke(srcPath, dstPath, cb, null);
+                    // The task runs PostSaveAsDocument on a thread-pool thread. The callback is
+                    // then invoked on that thread, not on the UI thread.
+                    IAsyncResult ar = System.Threading.Tasks.Task.Run(() => del(srcPath, dstPath)).ContinueWith(t => cb(t));
                 }
                 catch (Exception)
                 {
@@ -807,6 +809,24 @@ namespace TouchDesigner.Windows
             this.SaveCurrentEditField();
             this.SaveDocument(true);
         }
+        private void OnUndoCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = (this.DataContext as ProjectViewModel)?.CanUndo == true;
+        }
+        private void OnUndoExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            (this.DataContext as ProjectViewModel)?.Undo();
+        }
+
+        private void OnRedoCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = (this.DataContext as ProjectViewModel)?.CanRedo == true;
+        }
+        private void OnRedoExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            (this.DataContext as ProjectViewModel)?.Redo();
+        }
+
         private void OnHelpExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             this.ShowApplicationInfo();
