@@ -82,7 +82,6 @@ namespace TouchDesigner.CompileTools {
     /// output.
     /// </summary>
     public Compiler(bool specialModeActive, Project project, Size touchSize, List<PageContainer> pageList, string internalImagePath, string targetPath, ObservableCollection<string> logLines) {
-      specialModeActive = true;
       this.specialModeActive = specialModeActive;
       this.project = project;
       this.touchSize = touchSize;
