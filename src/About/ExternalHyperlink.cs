@@ -17,7 +17,7 @@ namespace TouchDesigner.About
         /// </summary>
         private void ExternalHyperlink_RequestNavigate( object sender, RequestNavigateEventArgs e )
         {
-           Process.Start( NavigateUri.AbsoluteUri );
+           Process.Start( new ProcessStartInfo( NavigateUri.AbsoluteUri ) { UseShellExecute = true } );
         }
     }
 }
