@@ -318,7 +318,11 @@ namespace TouchDesigner.CompileTools
                 uniqueBasicSpecialFiles = null;
             }
 
-
+            // A user page replaces a special page of the same name. Dropping the special page here
+            // keeps a later export, which skips the unchanged user page, from copying it back.
+            Predicate<FileInfo> isUserPage = s => this._userPageFileInfos != null && this._userPageFileInfos.Exists(u => u.Name.Equals(s.Name));
+            this._specialPageFileInfos?.RemoveAll(isUserPage);
+            this._styleSpecialPageFileInfos?.RemoveAll(isUserPage);
 
             // *** build over all list
 
