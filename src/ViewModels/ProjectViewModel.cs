@@ -4,7 +4,12 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Data;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using TouchDesigner.CompileTools;
 using TouchDesigner.Controls.ViewModels;
 using TouchDesigner.DocumentManagement;
 using TouchDesigner.Helper;
@@ -49,6 +54,8 @@ namespace TouchDesigner.ViewModels
         private ObservableCollection<string> compileLogLines = new ObservableCollection<string>();
         private readonly UndoRedoMngr undoRedoMngr;
         private DelegateCommand<string> cmdCommand;
+        private bool buildExportPathChosen;
+        private bool firmwareFileChosen;
 
         /// <summary>
         /// Asks the window for what only it can do (dialogs, confirmations); the event data's
@@ -113,7 +120,11 @@ namespace TouchDesigner.ViewModels
         public bool Busy
         {
             get { return busy; }
-            set { SetProperty(ref busy, value); }
+            set
+            {
+                if (SetProperty(ref busy, value))
+                    CmdCommand.RaiseCanExecuteChanged();
+            }
         }
 
         public bool SpecialModeActive
@@ -175,6 +186,7 @@ namespace TouchDesigner.ViewModels
             set
             {
                 Properties.Settings.Default.LastBuildExportRootPath = value;
+                buildExportPathChosen = true;
                 RaisePropertyChanged("LastBuildExportRootPath");
             }
         }
@@ -185,6 +197,7 @@ namespace TouchDesigner.ViewModels
             set
             {
                 Properties.Settings.Default.LastFirmwareUpdateFilePath = value;
+                firmwareFileChosen = true;
                 RaisePropertyChanged("LastFirmwareUpdateFilePath");
             }
         }
@@ -227,7 +240,7 @@ namespace TouchDesigner.ViewModels
         /// <summary>
         /// The application's folder of the panel's own pages, with one folder per orientation.
         /// </summary>
-        internal static string GetGlobalResourcesTouchPath()
+        internal static string GetGlobalResourcesTouchRootPath()
         {
             return Path.Combine(AppHelper.GetAppPath(), "resources", "touch");
         }
@@ -239,7 +252,7 @@ namespace TouchDesigner.ViewModels
         public string GetGlobalRelativeResourcesTouchOrientationPath()
         {
             bool horizontal = Project != null && Project.TouchOrientation == TouchOrientationOptions.Horizontal;
-            return Path.Combine(GetGlobalResourcesTouchPath(),
+            return Path.Combine(GetGlobalResourcesTouchRootPath(),
                                 horizontal ? Globals.GlobalRelativeResourcesTouchHorzPath : Globals.GlobalRelativeResourcesTouchVertPath);
         }
 
@@ -398,8 +411,14 @@ namespace TouchDesigner.ViewModels
             get { return compileLogLines; }
         }
 
+        /// <summary>
+        /// Compile, export and the firmware copy add their lines from a worker thread, so the
+        /// panel's binding is told to synchronize on the collection.
+        /// </summary>
         public void ShowHideCompileView(bool show)
         {
+            if (show)
+                BindingOperations.EnableCollectionSynchronization(compileLogLines, compileLogLines);
             CompileViewVisible = show;
         }
 
@@ -418,10 +437,33 @@ namespace TouchDesigner.ViewModels
                 if (cmdCommand == null)
                 {
                     cmdCommand = new DelegateCommand<string>(
-                        p => RaiseCommand(p),
+                        p => OnCommand(p),
                         p => Project != null && !Busy);
                 }
                 return cmdCommand;
+            }
+        }
+
+        /// <summary>
+        /// Compile, build export and firmware update run here; they ask the window for the drive
+        /// or the file themselves.
+        /// </summary>
+        private async void OnCommand(string command)
+        {
+            switch (command)
+            {
+                case "Compile":
+                    await CompileProject();
+                    break;
+                case "ExportBuild":
+                    await ExportBuild();
+                    break;
+                case "ExportFirmwareFile":
+                    await ExportFirmwareFile();
+                    break;
+                default:
+                    RaiseCommand(command);
+                    break;
             }
         }
 
@@ -754,6 +796,458 @@ namespace TouchDesigner.ViewModels
         }
 
         #endregion Undo and redo
+
+        #region Device output: compile, export, firmware
+
+        /// <summary>
+        /// Compiles every page to &lt;data&gt;/compile (s.dat, p&lt;N&gt;.dat, tmp/, info/StructureInfo.txt).
+        /// The merged page backgrounds are built first on this (UI) thread, as RenderTargetBitmap
+        /// needs it; the compiler itself runs on a worker thread.
+        /// </summary>
+        internal async Task<bool> CompileProject()
+        {
+            string dataPath = GetProjectDataPath();
+            if (Busy || Project == null || Project.PageContainerList == null)
+            {
+                return false;
+            }
+            ShowHideCompileView(true);
+            if (string.IsNullOrEmpty(dataPath))
+            {
+                compileLogLines.Clear();
+                compileLogLines.Add(Properties.Resources.str_Das_Speichern_des_Dokumentes);
+                return false;
+            }
+
+            Busy = true;
+            UIServices.SetBusyState(true);
+            try
+            {
+                foreach (PageContainer page in Project.PageContainerList)
+                {
+                    BuildMergedPageBkImageToCompile(page);
+                }
+                Compiler compiler = new Compiler(SpecialModeActive, Project, TouchSize, Project.PageContainerList,
+                    GetInternalImagePath(), dataPath, compileLogLines);
+                await Task.Run(() => compiler.Run());
+                return compiler.BuildOk;
+            }
+            catch (Exception ex)
+            {
+                compileLogLines.Add(Properties.Resources.str_Error + ": " + ex.Message);
+                return false;
+            }
+            finally
+            {
+                Busy = false;
+                UIServices.SetBusyState(false);
+            }
+        }
+
+        /// <summary>
+        /// Asks ProjectWindow for the removable drive, compiles first when the setting asks for it,
+        /// then copies the changed pages and the special pages flat to the drive root.
+        /// </summary>
+        internal async Task<bool> ExportBuild()
+        {
+            string dataPath = GetProjectDataPath();
+            if (Busy || Project == null || string.IsNullOrEmpty(dataPath))
+            {
+                return false;
+            }
+
+            buildExportPathChosen = false;
+            RaiseCommand("ExportBuild");
+            if (!buildExportPathChosen || string.IsNullOrEmpty(LastBuildExportRootPath))
+            {
+                return false;
+            }
+
+            if (Properties.Settings.Default.CompileOnExport && !await CompileProject())
+            {
+                return false;
+            }
+
+            Busy = true;
+            UIServices.SetBusyState(true);
+            ShowHideCompileView(true);
+            try
+            {
+                BuildExport export = new BuildExport(SpecialModeActive, Project, Project.PageContainerList,
+                    GetGlobalResourcesTouchRootPath(),
+                    Path.Combine(dataPath, TouchGlobals.Relative_Compiler_Path),
+                    Path.Combine(dataPath, Globals.dataTreePathes[4]),
+                    LastBuildExportRootPath, compileLogLines);
+                return await export.Start();
+            }
+            finally
+            {
+                Busy = false;
+                UIServices.SetBusyState(false);
+            }
+        }
+
+        /// <summary>
+        /// Asks ProjectWindow for the *.upd file, and for the drive when none is known yet, then
+        /// copies the file under its own name to the drive root.
+        /// </summary>
+        internal async Task<bool> ExportFirmwareFile()
+        {
+            if (Busy)
+            {
+                return false;
+            }
+
+            firmwareFileChosen = false;
+            RaiseCommand("ExportFirmwareFile");
+            if (!firmwareFileChosen || string.IsNullOrEmpty(LastFirmwareUpdateFilePath))
+            {
+                return false;
+            }
+            if (string.IsNullOrEmpty(LastBuildExportRootPath) || !Directory.Exists(LastBuildExportRootPath))
+            {
+                buildExportPathChosen = false;
+                RaiseCommand("EditBuildExportPath");
+                if (!buildExportPathChosen || string.IsNullOrEmpty(LastBuildExportRootPath))
+                {
+                    return false;
+                }
+            }
+
+            Busy = true;
+            UIServices.SetBusyState(true);
+            ShowHideCompileView(true);
+            try
+            {
+                string target = Path.Combine(LastBuildExportRootPath, Path.GetFileName(LastFirmwareUpdateFilePath));
+                FileCopyHandler copy = new FileCopyHandler(LastFirmwareUpdateFilePath, target, true, compileLogLines);
+                return await copy.Start();
+            }
+            finally
+            {
+                Busy = false;
+                UIServices.SetBusyState(false);
+            }
+        }
+
+        #endregion
+
+        #region Device output: page and control images
+
+        /// <summary>
+        /// Loads a rendered bitmap as the BitmapImage that ImageHelper's overlay methods take.
+        /// </summary>
+        private static BitmapImage ToBitmapImage(BitmapSource source)
+        {
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(source));
+            using (MemoryStream stream = new MemoryStream())
+            {
+                encoder.Save(stream);
+                stream.Position = 0;
+                BitmapImage image = new BitmapImage();
+                image.BeginInit();
+                image.CacheOption = BitmapCacheOption.OnLoad;
+                image.StreamSource = stream;
+                image.EndInit();
+                image.Freeze();
+                return image;
+            }
+        }
+
+        private static TextWithFormat ControlTextFormat(ControlImageAndTextInfo info, Point position)
+        {
+            return new TextWithFormat
+            {
+                text = info.ControlText,
+                position = position,
+                fontFamilyName = info.FontFamilyName,
+                emSize = info.FontSize,
+                fontStyleName = info.FontStyleName,
+                fontWeightName = info.FontWeightName,
+                fontStretchName = info.FontStretchName,
+                fgColorName = info.TextColorName,
+            };
+        }
+
+        private static TextWithFormat ControlSymbolFormat(ControlImageAndTextInfo info, Point position)
+        {
+            return new TextWithFormat
+            {
+                text = info.ControlSymbolText,
+                position = position,
+                fontFamilyName = info.SymbolFontFamilyName,
+                emSize = info.SymbolFontSize,
+                fontStyleName = "Normal",
+                fontWeightName = "Normal",
+                fontStretchName = "Normal",
+                fgColorName = info.SymbolTextColorName,
+            };
+        }
+
+        /// <summary>
+        /// Renders the state's text at its own size and stores that size in ControlTextImageDimX/Y.
+        /// </summary>
+        public BitmapSource CreateTextImage(TouchPageControlItem item, ControlImageAndTextInfo info, string propName = null)
+        {
+            if (item == null || info == null)
+            {
+                return null;
+            }
+            BitmapSource image = null;
+            if (!string.IsNullOrEmpty(info.ControlText))
+            {
+                image = ImageHelper.RenderTextOntoSelfSizedBitmap(ControlTextFormat(info, new Point(0, 0)));
+            }
+            info.ControlTextImageDimX = image != null ? image.PixelWidth : 0;
+            info.ControlTextImageDimY = image != null ? image.PixelHeight : 0;
+            return image;
+        }
+
+        /// <summary>
+        /// Renders the state's symbol at its own size and stores that size in ControlSymbolImageDimX/Y.
+        /// </summary>
+        public BitmapSource CreateSymbolImage(TouchPageControlItem item, ControlImageAndTextInfo info, string propName = null)
+        {
+            if (item == null || info == null)
+            {
+                return null;
+            }
+            BitmapSource image = null;
+            if (!string.IsNullOrEmpty(info.ControlSymbolText))
+            {
+                image = ImageHelper.RenderTextOntoSelfSizedBitmap(ControlSymbolFormat(info, new Point(0, 0)));
+            }
+            info.ControlSymbolImageDimX = image != null ? image.PixelWidth : 0;
+            info.ControlSymbolImageDimY = image != null ? image.PixelHeight : 0;
+            return image;
+        }
+
+        /// <summary>
+        /// Scales the state's imported image (resources/images) down to fit the control and writes it
+        /// to the internal image folder as InternalBkImageFile; then merges the state when asked.
+        /// </summary>
+        public void RecreateControlItemBgImages(TouchPageControlItem item, int index, bool resetPosition, bool mergeToCompile)
+        {
+            string internalPath = GetInternalImagePath();
+            if (item == null || item.ImageAndTextInfoList == null || index < 0 || index >= item.ImageAndTextInfoList.Count
+                || item.ImageAndTextInfoList[index] == null || string.IsNullOrEmpty(internalPath))
+            {
+                return;
+            }
+            ControlImageAndTextInfo info = item.ImageAndTextInfoList[index];
+
+            if (string.IsNullOrEmpty(info.BkImageFile) || item.DimX <= 0 || item.DimY <= 0)
+            {
+                info.InternalBkImageFile = null;
+                info.BkImageDimX = 0;
+                info.BkImageDimY = 0;
+            }
+            else
+            {
+                try
+                {
+                    BitmapFrame frame = ImageHelper.CreateResizedImage(
+                        AppHelper.BuildFullFilePathWithPath(info.BkImageFile, GetResourcesImagePath()),
+                        item.DimX, item.DimY, Stretch.Uniform, false);
+                    string file = ImageHelper.SaveMin24BitPng(frame,
+                        Path.Combine(internalPath, string.Format("c{0:X8}_{1}_bk.png", item.UniqueId, index)));
+                    info.BkImageDimX = frame.PixelWidth;
+                    info.BkImageDimY = frame.PixelHeight;
+                    if (resetPosition || info.BkImagePosX < 0 || info.BkImagePosY < 0
+                        || info.BkImagePosX + frame.PixelWidth > item.DimX || info.BkImagePosY + frame.PixelHeight > item.DimY)
+                    {
+                        info.BkImagePosX = (item.DimX - frame.PixelWidth) / 2;
+                        info.BkImagePosY = (item.DimY - frame.PixelHeight) / 2;
+                    }
+                    info.InternalBkImageFile = Path.GetFileName(file);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("RecreateControlItemBgImages: " + ex.Message);
+                }
+            }
+
+            if (mergeToCompile)
+            {
+                MergeControlBkImageToCompile(item, index);
+            }
+        }
+
+        /// <summary>
+        /// Draws the state's image, text and symbol onto one transparent bitmap of the merged bounds
+        /// (MergedBkImagePosX/Y/DimX/DimY, relative to the control) and writes it to the internal
+        /// image folder as InternalMergedBkImageFile, the file the compiler reads.
+        /// </summary>
+        public void MergeControlBkImageToCompile(TouchPageControlItem item, int index)
+        {
+            string internalPath = GetInternalImagePath();
+            if (item == null || item.ImageAndTextInfoList == null || index < 0 || index >= item.ImageAndTextInfoList.Count
+                || item.ImageAndTextInfoList[index] == null || string.IsNullOrEmpty(internalPath))
+            {
+                return;
+            }
+            ControlImageAndTextInfo info = item.ImageAndTextInfoList[index];
+
+            CreateTextImage(item, info);
+            CreateSymbolImage(item, info);
+            if (!info.CalculateImageTextMergePosAndSize(item.DimX, item.DimY) || info.MergedBkImageDimX <= 0 || info.MergedBkImageDimY <= 0)
+            {
+                info.InternalMergedBkImageFile = null;
+                return;
+            }
+
+            int ox = info.MergedBkImagePosX;
+            int oy = info.MergedBkImagePosY;
+            try
+            {
+                BitmapSource merged;
+                if (!string.IsNullOrEmpty(info.InternalBkImageFile))
+                {
+                    merged = ImageHelper.RenderImageOntoFixSizedBitmap(info.MergedBkImageDimX, info.MergedBkImageDimY,
+                        Path.Combine(internalPath, info.InternalBkImageFile), new Point(info.BkImagePosX - ox, info.BkImagePosY - oy));
+                }
+                else
+                {
+                    merged = ImageHelper.BitmapSourceFromBrush(Brushes.Transparent, info.MergedBkImageDimX, info.MergedBkImageDimY, PixelFormats.Pbgra32);
+                }
+                if (!string.IsNullOrEmpty(info.ControlText))
+                {
+                    merged = ImageHelper.RenderTextOntoFixSizedBitmap(merged,
+                        ControlTextFormat(info, new Point(info.ControlTextImagePosX - ox, info.ControlTextImagePosY - oy)));
+                }
+                if (!string.IsNullOrEmpty(info.ControlSymbolText))
+                {
+                    merged = ImageHelper.RenderTextOntoFixSizedBitmap(merged,
+                        ControlSymbolFormat(info, new Point(info.ControlSymbolImagePosX - ox, info.ControlSymbolImagePosY - oy)));
+                }
+                string file = ImageHelper.SavePng(merged,
+                    Path.Combine(internalPath, string.Format("c{0:X8}_{1}_m.png", item.UniqueId, index)), PixelFormats.Bgra32);
+                info.InternalMergedBkImageFile = Path.GetFileName(file);
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("MergeControlBkImageToCompile: " + ex.Message);
+            }
+        }
+
+        public void BuildMergedCurrentPageBkImageToCompile()
+        {
+            BuildMergedPageBkImageToCompile(SelectedPage);
+        }
+
+        /// <summary>
+        /// Draws the page background (image or colour) and its static items, in the page's draw
+        /// order, into one page-sized image: InternalMergedBkImageFile, image 0 of the page file.
+        /// Also writes the page's InternalBkImageFile and each image item's InternalBkImageFile.
+        /// </summary>
+        internal void BuildMergedPageBkImageToCompile(PageContainer page)
+        {
+            string internalPath = GetInternalImagePath();
+            int width = Convert.ToInt32(TouchSize.Width);
+            int height = Convert.ToInt32(TouchSize.Height);
+            if (page == null || string.IsNullOrEmpty(internalPath) || width <= 0 || height <= 0)
+            {
+                return;
+            }
+            string id = page.UniqueId.ToString("X8");
+            try
+            {
+                // background
+                string bkFile;
+                if (page.UseBkImage() && !string.IsNullOrEmpty(page.BkImageFile))
+                {
+                    Stretch stretch = page.PageBgImageScaleMode == (int)PageBackgroundImageScaleMode.ScaleModeCrop
+                        ? Stretch.UniformToFill : Stretch.Fill;
+                    BitmapFrame frame = ImageHelper.CreateResizedImage(
+                        AppHelper.BuildFullFilePathWithPath(page.BkImageFile, GetResourcesBgImagePath()), width, height, stretch, true);
+                    bkFile = ImageHelper.SaveMin24BitPng(frame, Path.Combine(internalPath, "pg" + id + "_bk.png"));
+                    page.InternalColorBasedBkImageFile = null;
+                }
+                else
+                {
+                    Color color = (Color)ColorConverter.ConvertFromString(string.IsNullOrEmpty(page.BgColorName) ? "Black" : page.BgColorName);
+                    bkFile = ImageHelper.CreateColorBasedBkImage("pg" + id + "_bk.png", internalPath, width, height, color, PixelFormats.Pbgra32);
+                    page.InternalColorBasedBkImageFile = Path.GetFileName(bkFile);
+                }
+                page.InternalBkImageFile = Path.GetFileName(bkFile);
+                BitmapImage canvas = ToBitmapImage(ImageHelper.RenderImageOntoFixSizedBitmap(width, height, bkFile, new Point(0, 0)));
+
+                // static items, bottom layer first
+                List<TouchPageStaticItem> items = page.StaticPageItems ?? new List<TouchPageStaticItem>();
+                int[] order = page.StaticObjectsDrawOrder ?? new int[] { 8, 4, 2, 1 };
+                foreach (int layer in order.Reverse())
+                {
+                    BitmapSource drawn = null;
+                    switch ((StaticItemType)layer)
+                    {
+                        case StaticItemType.StaticItemImage:
+                            List<ImageFileWithPosition> images = new List<ImageFileWithPosition>();
+                            foreach (TouchPageImageItem image in items.OfType<TouchPageImageItem>())
+                            {
+                                if (string.IsNullOrEmpty(image.BkImageFile) || image.DimX <= 0 || image.DimY <= 0)
+                                {
+                                    continue;
+                                }
+                                BitmapFrame frame = ImageHelper.CreateResizedImage(
+                                    AppHelper.BuildFullFilePathWithPath(image.BkImageFile, GetResourcesImagePath()),
+                                    image.DimX, image.DimY, Stretch.Fill, true);
+                                string file = ImageHelper.SaveMin24BitPng(frame,
+                                    Path.Combine(internalPath, string.Format("s{0:X8}.png", image.UniqueId)));
+                                image.InternalBkImageFile = Path.GetFileName(file);
+                                images.Add(new ImageFileWithPosition { file = image.InternalBkImageFile, position = new Point(image.PosX, image.PosY) });
+                            }
+                            drawn = ImageHelper.RenderImageOntoFixSizedBitmap(canvas, internalPath, images);
+                            break;
+                        case StaticItemType.StaticItemLine:
+                            drawn = ImageHelper.RenderLineOntoFixSizedBitmap(canvas, items.OfType<TouchPageLineItem>().Select(line =>
+                                line.Orientation == OrientationOptions.horizontal
+                                    ? new ItemLine { p1 = new Point(line.PosX, line.PosY + line.LineWidth / 2.0), p2 = new Point(line.PosX + line.LineLength, line.PosY + line.LineWidth / 2.0), lineWidth = line.LineWidth, bgColorName = line.BgColorName }
+                                    : new ItemLine { p1 = new Point(line.PosX + line.LineWidth / 2.0, line.PosY), p2 = new Point(line.PosX + line.LineWidth / 2.0, line.PosY + line.LineLength), lineWidth = line.LineWidth, bgColorName = line.BgColorName }).ToList());
+                            break;
+                        case StaticItemType.StaticItemBorder:
+                            drawn = ImageHelper.RenderRectangleOntoFixSizedBitmap(canvas, items.OfType<TouchPageBorderItem>().Select(border => new ItemRectangle
+                            {
+                                rectangle = new Rect(border.PosX + border.LineWidth / 2.0, border.PosY + border.LineWidth / 2.0,
+                                    Math.Max(0, border.DimX - border.LineWidth), Math.Max(0, border.DimY - border.LineWidth)),
+                                bgColorName = border.BgColorName,
+                                fgColorName = border.FgColorName,
+                                lineWidth = border.LineWidth,
+                                cornerRadiusX = border.CornerRadiusX,
+                                cornerRadiusY = border.CornerRadiusY,
+                            }).ToList());
+                            break;
+                        case StaticItemType.StaticItemText:
+                            drawn = ImageHelper.RenderTextOntoFixSizedBitmap(canvas, items.OfType<TouchPageTextItem>().Select(text => new TextWithFormat
+                            {
+                                text = text.Text,
+                                position = new Point(text.PosX, text.PosY),
+                                fontFamilyName = text.FontFamilyName,
+                                emSize = text.FontSize,
+                                fontStyleName = text.FontStyleName,
+                                fontWeightName = text.FontWeightName,
+                                fontStretchName = text.FontStretchName,
+                                fgColorName = text.FgColorName,
+                            }).ToList());
+                            break;
+                    }
+                    if (drawn != null)
+                    {
+                        canvas = ToBitmapImage(drawn);
+                    }
+                }
+
+                string merged = ImageHelper.SavePng(canvas, Path.Combine(internalPath, "pg" + id + "_m.png"), PixelFormats.Bgr24);
+                page.InternalMergedBkImageFile = Path.GetFileName(merged);
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("BuildMergedPageBkImageToCompile: " + ex.Message);
+            }
+        }
+
+        #endregion
+
 
         #region Event handlers
 
