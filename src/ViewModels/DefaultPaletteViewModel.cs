@@ -39,6 +39,8 @@ namespace TouchDesigner.ViewModels {
       if (PrjVm == null) { return; }
 
       PrjVm.ResetDefaultPalette();
+      // The reset made a new palette: show its colours, not the old ones.
+      ColorList = PrjVm.DefaultPaletteColorNameList;
     }
 
     #endregion Methods

@@ -93,6 +93,7 @@ namespace TouchDesigner.ViewModels
                 defaultPaletteColorNameList = null;
                 RaisePropertyChanged("TouchSize");
                 RaisePropertyChanged("PageContainerList");
+                RaisePropertyChanged("DefaultPaletteColorNameList");
             }
         }
 

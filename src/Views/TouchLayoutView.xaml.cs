@@ -540,6 +540,14 @@ namespace TouchDesigner.Views
             }
         }
 
+        /// <summary>
+        /// A click on an item's canvas, or on the root canvas, selects through the view model.
+        /// </summary>
+        private void Canvas_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            (this.DataContext as TouchLayoutViewModel)?.OnCanvasSelect(sender, e);
+        }
+
         private void RequestFocus()
         {
             Keyboard.Focus(this);

@@ -16,9 +16,6 @@ namespace TouchDesigner.Views
         public TouchPageCollectionView()
         {
             InitializeComponent();
-
-            TouchPageCollectionViewModel vm= this.DataContext as TouchPageCollectionViewModel;
-            vm.CommandHandler += HandleCommand;
         }
 
 

@@ -543,6 +543,15 @@ public partial class ControlImageAndTextEditDlg : Window
     #endregion Drop target
 
     #region Button Handling
+    /// <summary>
+    /// A click on the image, symbol or text canvas selects it; a click on the page around the
+    /// control clears the selection.
+    /// </summary>
+    private void Canvas_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+    {
+        (this.DataContext as ControlImageAndTextEditViewModel)?.OnCanvasSelect(sender, e);
+    }
+
     private void TextFont_Button_Click(object sender, RoutedEventArgs e)
     {
         ControlImageAndTextEditViewModel? controlImageAndTextEditVm = this.DataContext as ControlImageAndTextEditViewModel;

@@ -138,6 +138,23 @@ namespace TouchDesigner.Windows
         {
             (this.DataContext as ProjectViewModel).DuplicateSelectedTouchPageItem();
         }
+
+        /// <summary>
+        /// Edit > Duplicate Item: the same as Ctrl+D.
+        /// </summary>
+        private void DuplicateItem_Click(object sender, RoutedEventArgs e)
+        {
+            this.HandleKeyboardDuplicationRequest();
+        }
+
+        /// <summary>
+        /// View > Images, Lines, Rectangles, Texts: the item's Tag is its bit in the mask, and its
+        /// check mark, toggled by the click, follows the bit.
+        /// </summary>
+        private void StaticObjectsVisibility_Click(object sender, RoutedEventArgs e)
+        {
+            this.PrjVm.ShowStaticObjectsMask ^= Convert.ToInt32((sender as MenuItem).Tag);
+        }
         private void ToggleSpecialModeActive()
         {
             ProjectViewModel prjVm = null;

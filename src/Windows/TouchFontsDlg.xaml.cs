@@ -112,6 +112,15 @@ namespace TouchDesigner.Windows
 
         #endregion KeyDown_Handler
 
+        /// <summary>
+        /// A click on the text selects it for the arrow keys; a click on the page around the
+        /// control clears the selection.
+        /// </summary>
+        private void Canvas_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            (this.DataContext as TouchFontsViewModel)?.OnCanvasSelect(sender, e);
+        }
+
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
             if (this.DataContext as TouchFontsViewModel == null)

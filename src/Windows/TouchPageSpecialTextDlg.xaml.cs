@@ -39,12 +39,12 @@ namespace TouchDesigner.Windows
         }
 
         /// <summary>
-        /// The result is true only when the DataContext is a TouchFontsViewModel; any other
-        /// DataContext closes with false.
+        /// The result is true only when the DataContext is a PageSpecialModeTextEditViewModel; any
+        /// other DataContext closes with false.
         /// </summary>
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            if (this.DataContext as TouchFontsViewModel == null)
+            if (this.DataContext as PageSpecialModeTextEditViewModel == null)
             {
                 this.DialogResult = false;
             }
