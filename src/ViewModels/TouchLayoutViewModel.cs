@@ -286,6 +286,8 @@ namespace TouchDesigner.ViewModels
             set
             {
                 this.SetProperty<Visibility>(ref alignContextMenuVisibility, value, "AlignContextMenuVisibility");
+                // Shown from the second item of a multi-selection on, when aligning becomes possible.
+                this.CmdAlignSelectedItemsLeft.RaiseCanExecuteChanged();
             }
         }
 
