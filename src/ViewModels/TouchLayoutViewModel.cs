@@ -341,6 +341,14 @@ namespace TouchDesigner.ViewModels
             }
         }
 
+        /// <summary>
+        /// Distance of the snap grid's dots in pixels, as the settings hold it.
+        /// </summary>
+        public int SnapGridSpacing
+        {
+            get { return Settings.Default.SnapGridSpacing; }
+        }
+
         public Visibility StaticImageVisibility
         {
             get
