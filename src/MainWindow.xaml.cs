@@ -306,7 +306,6 @@ namespace TouchDesigner
                     projectVM.PropertyChanged += new PropertyChangedEventHandler(touchPageCollectionVM.ProjectVM_PropertyChanged);
                     touchPageCollectionVM.PageCreateDelegate = new ViewModels.TouchPageCollectionViewModel.TouchPageCreateHandler(projectVM.CreateTouchPage);
                     touchPageCollectionVM.PageDeleteDelegate = new ViewModels.TouchPageCollectionViewModel.TouchPageDeleteHandler(projectVM.DeleteTouchPage);
-                    touchPageCollectionVM.CommandHandler += projectVM.TouchPageCollectionVM_CommandHandler;
                     // Assigned directly because these handlers were attached after
                     // projectVM.Document was set. Any notification from that assignment came too
                     // early to reach this view model.

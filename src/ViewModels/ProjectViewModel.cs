@@ -473,15 +473,6 @@ namespace TouchDesigner.ViewModels
             CommandHandler?.Invoke(this, new GenericEventArgs<EventData>(new EventData(command)));
         }
 
-        /// <summary>
-        /// The page list asks to delete its selected page; the window confirms it first.
-        /// </summary>
-        internal void TouchPageCollectionVM_CommandHandler(object sender, GenericEventArgs<EventData> e)
-        {
-            if (e?.EventData?.Command == "DeletePage")
-                RaiseCommand("RequestDeletePage");
-        }
-
         #endregion Commands
 
         #region Pages

@@ -16,6 +16,9 @@ namespace TouchDesigner.Views
         public TouchPageCollectionView()
         {
             InitializeComponent();
+
+            TouchPageCollectionViewModel vm= this.DataContext as TouchPageCollectionViewModel;
+            vm.CommandHandler += HandleCommand;
         }
 
 

@@ -461,7 +461,6 @@ namespace TouchDesigner.Windows
                         pageColVm.PageDeleteDelegate = new TouchPageCollectionViewModel.TouchPageDeleteHandler(vm.DeleteTouchPage);
                         pageColVm.PageCopyDelegate = new TouchPageCollectionViewModel.TouchPageCopyHandler(vm.CreateTouchPages);
                         pageColVm.PagePasteDelegate = new TouchPageCollectionViewModel.TouchPagePasteHandler(vm.PasteTouchPages);
-                        pageColVm.CommandHandler += vm.TouchPageCollectionVM_CommandHandler;
                         pageColVm.Document = doc;
                     }
 
