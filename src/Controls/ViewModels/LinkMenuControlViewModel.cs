@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using TouchDesigner.Models;
 
@@ -8,17 +10,24 @@ namespace TouchDesigner.Controls.ViewModels
     /// <summary>
     /// A link menu on the layout canvas: the bar of its first menu's buttons, laid out from the
     /// menu's corner along its orientation (0 horizontal, else vertical), each the menu's size.
-    /// Only link menus can be collapsed to their first button.
+    /// The second menu, which the panel shows instead while the status marker is set, stands on
+    /// the same places. Only link menus can be collapsed to their first button.
     /// </summary>
     public class LinkMenuControlViewModel : ItemViewModelBase
     {
         private ObservableCollection<LinkMenuSubItemControlViewModel> subItemList = new ObservableCollection<LinkMenuSubItemControlViewModel>();
+        private ObservableCollection<LinkMenuSubItemControlViewModel> subItemList1 = new ObservableCollection<LinkMenuSubItemControlViewModel>();
 
         public override bool CollapseOption { get { return true; } }
 
         public ObservableCollection<LinkMenuSubItemControlViewModel> SubItemList
         {
             get { return subItemList; }
+        }
+
+        public ObservableCollection<LinkMenuSubItemControlViewModel> SubItemList1
+        {
+            get { return subItemList1; }
         }
 
         internal LinkMenuControlViewModel(TouchPageControlItem modelItem, Size containerSize, string internalImagePath)
@@ -34,31 +43,34 @@ namespace TouchDesigner.Controls.ViewModels
 
         internal override void UnbindEnclosedModel()
         {
-            foreach (LinkMenuSubItemControlViewModel subVm in SubItemList)
-                subVm.UnbindEnclosedModel();
+            FillSubItems(SubItemList, null);
+            FillSubItems(SubItemList1, null);
             base.UnbindEnclosedModel();
         }
 
         /// <summary>
-        /// Rebuilds the sub-item view models from the first menu list.
+        /// Rebuilds the sub-item view models from both menu lists.
         /// </summary>
         internal void RefreshSubItems()
         {
-            foreach (LinkMenuSubItemControlViewModel subVm in SubItemList)
-                subVm.UnbindEnclosedModel();
-            SubItemList.Clear();
-
             TouchPageLinkMenuItem menu = ModelItem as TouchPageLinkMenuItem;
-            if (menu == null || menu.TouchPageLinkMenu0Items == null)
-                return;
+            FillSubItems(SubItemList, menu?.TouchPageLinkMenu0Items);
+            FillSubItems(SubItemList1, menu?.TouchPageLinkMenu1Items);
+            UpdateLayout();
+        }
 
-            for (int i = 0; i < menu.TouchPageLinkMenu0Items.Count; i++)
+        private void FillSubItems(ObservableCollection<LinkMenuSubItemControlViewModel> list, List<TouchPageLinkMenuSubItem> subItems)
+        {
+            foreach (LinkMenuSubItemControlViewModel subVm in list)
+                subVm.UnbindEnclosedModel();
+            list.Clear();
+
+            for (int i = 0; subItems != null && i < subItems.Count; i++)
             {
                 var subVm = new LinkMenuSubItemControlViewModel(this, i, PlacementContainerSize, InternalImagePath);
-                subVm.BindEnclosedModel(menu.TouchPageLinkMenu0Items[i]);
-                SubItemList.Add(subVm);
+                subVm.BindEnclosedModel(subItems[i]);
+                list.Add(subVm);
             }
-            UpdateLayout();
         }
 
         /// <summary>
@@ -73,7 +85,7 @@ namespace TouchDesigner.Controls.ViewModels
 
             bool horizontal = menu.LinkMenuOrientation == 0;
             int count = StateCollapsed ? 1 : SubItemList.Count;
-            foreach (LinkMenuSubItemControlViewModel subVm in SubItemList)
+            foreach (LinkMenuSubItemControlViewModel subVm in SubItemList.Concat(SubItemList1))
             {
                 subVm.OffsetX = horizontal ? subVm.Index * menu.DimX : 0;
                 subVm.OffsetY = horizontal ? 0 : subVm.Index * menu.DimY;
@@ -101,6 +113,7 @@ namespace TouchDesigner.Controls.ViewModels
                     RefreshSubItems();
                     break;
                 case "TouchPageLinkMenu0Items":
+                case "TouchPageLinkMenu1Items":
                     RefreshSubItems();
                     break;
                 case "LinkMenuOrientation":
