@@ -205,10 +205,8 @@ namespace TouchDesigner
                 startPath = ".";
             }
             getFilePath = OpenFileDialog(startPath, false);
-            if (!string.IsNullOrEmpty(getFilePath))
-            {
-                OpenNewProjectWindow(getFilePath);
-            }
+            // The first project window loads the file, or opens a new window for it.
+            OpenShellFile(getFilePath);
         }
 
         /// <summary>
@@ -448,7 +446,12 @@ namespace TouchDesigner
 
         private void OnNewExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            OpenNewProjectWindow(null);
+            // The first project window creates the document, as its own File > New does.
+            Windows.ProjectWindow wnd = GetActivateFirstDocWindow();
+            if (wnd != null)
+            {
+                wnd.OpenNewProjectWindowOrLoadDocument(null);
+            }
         }
 
         private void OnOpenCanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -470,6 +473,7 @@ namespace TouchDesigner
 
         private void OnCloseExecuted(object sender, ExecutedRoutedEventArgs e)
         {
+            this.Close();
         }
 
         /// <summary>

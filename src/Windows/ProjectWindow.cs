@@ -323,7 +323,7 @@ namespace TouchDesigner.Windows
             }
         }
 
-        private void OpenNewProjectWindowOrLoadDocument(string filePath)
+        internal void OpenNewProjectWindowOrLoadDocument(string filePath)
         {
             bool projectWindowIsEmpty = true;
             ProjectViewModel vm = null;
@@ -993,8 +993,9 @@ namespace TouchDesigner.Windows
                     return;
                 }
 
-                // The document is released only when the window really closes. Then another
-                // project window is activated, so focus does not go to the main window.
+                // The document is closed and released only when the window really closes. Then
+                // another project window is activated, so focus does not go to the main window.
+                doc.CloseDocument();
                 DocumentFactory.Instance.ReleaseDocument(this);
                 ActivateFirstDocWindow(this);
             }

@@ -65,6 +65,24 @@ namespace TouchDesigner.Tests
             Assert.Equal("Start", Assert.Single(loaded.Project.PageContainerList).Name);
         }
 
+        /// <summary>
+        /// Closing a document (DocumentBase.CloseDocument) stops its auto-save timer, a WPF type,
+        /// then unlocks its file; the unlock is what lets the project open again.
+        /// </summary>
+        [Fact]
+        public void LockedProjectRefusesASecondOpenUntilUnlocked()
+        {
+            string path = Path.Combine(root, "Demo" + Globals.DocumentFileExt);
+            Directory.CreateDirectory(root);
+            File.WriteAllText(path, "<Project/>");
+            TouchProjectDocument doc = NewDocument();
+            doc.LockFile(path);
+
+            Assert.False(NewDocument().OnOpenDocument(path));
+            doc.UnlockFile();
+            Assert.False(NewDocument().IsFileAccessLocked(path));
+        }
+
         [Fact]
         public void OpeningAMissingFileFails()
         {
