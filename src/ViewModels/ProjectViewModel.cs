@@ -1133,6 +1133,26 @@ namespace TouchDesigner.ViewModels
         /// order, into one page-sized image: InternalMergedBkImageFile, image 0 of the page file.
         /// Also writes the page's InternalBkImageFile and each image item's InternalBkImageFile.
         /// </summary>
+        /// <summary>
+        /// Scales an image item's imported image (resources/images) to the item's size and writes it
+        /// to the internal image folder as its InternalBkImageFile, the picture the layout draws;
+        /// false when the item has no image or no size.
+        /// </summary>
+        private bool CreateImageItemInternalImage(TouchPageImageItem image, string internalPath)
+        {
+            if (string.IsNullOrEmpty(image.BkImageFile) || image.DimX <= 0 || image.DimY <= 0)
+            {
+                return false;
+            }
+            BitmapFrame frame = ImageHelper.CreateResizedImage(
+                AppHelper.BuildFullFilePathWithPath(image.BkImageFile, GetResourcesImagePath()),
+                image.DimX, image.DimY, Stretch.Fill, true);
+            string file = ImageHelper.SaveMin24BitPng(frame,
+                Path.Combine(internalPath, string.Format("s{0:X8}.png", image.UniqueId)));
+            image.InternalBkImageFile = Path.GetFileName(file);
+            return true;
+        }
+
         internal void BuildMergedPageBkImageToCompile(PageContainer page)
         {
             string internalPath = GetInternalImagePath();
@@ -1177,17 +1197,10 @@ namespace TouchDesigner.ViewModels
                             List<ImageFileWithPosition> images = new List<ImageFileWithPosition>();
                             foreach (TouchPageImageItem image in items.OfType<TouchPageImageItem>())
                             {
-                                if (string.IsNullOrEmpty(image.BkImageFile) || image.DimX <= 0 || image.DimY <= 0)
+                                if (CreateImageItemInternalImage(image, internalPath))
                                 {
-                                    continue;
+                                    images.Add(new ImageFileWithPosition { file = image.InternalBkImageFile, position = new Point(image.PosX, image.PosY) });
                                 }
-                                BitmapFrame frame = ImageHelper.CreateResizedImage(
-                                    AppHelper.BuildFullFilePathWithPath(image.BkImageFile, GetResourcesImagePath()),
-                                    image.DimX, image.DimY, Stretch.Fill, true);
-                                string file = ImageHelper.SaveMin24BitPng(frame,
-                                    Path.Combine(internalPath, string.Format("s{0:X8}.png", image.UniqueId)));
-                                image.InternalBkImageFile = Path.GetFileName(file);
-                                images.Add(new ImageFileWithPosition { file = image.InternalBkImageFile, position = new Point(image.PosX, image.PosY) });
                             }
                             drawn = ImageHelper.RenderImageOntoFixSizedBitmap(canvas, internalPath, images);
                             break;
@@ -1289,6 +1302,24 @@ namespace TouchDesigner.ViewModels
             IsProjectSaved = false;
             if (e.PropertyName == "BkImageFile" && sender == SelectedPage)
                 RaisePropertyChanged("BkImageFile");
+
+            // A picked picture of an image item is made at once, so the layout shows it before a
+            // compile; cleared first, so it redraws when the file name stays the same.
+            if (e.PropertyName == "BkImageFile" && sender is TouchPageImageItem image)
+            {
+                string internalPath = GetInternalImagePath();
+                if (string.IsNullOrEmpty(internalPath))
+                    return;
+                image.InternalBkImageFile = null;
+                try
+                {
+                    CreateImageItemInternalImage(image, internalPath);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("CreateImageItemInternalImage: " + ex.Message);
+                }
+            }
         }
 
         private void PaletteColor_PropertyChanged(object sender, PropertyChangedEventArgs e)

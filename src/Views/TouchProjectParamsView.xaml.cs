@@ -1,5 +1,7 @@
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using TouchDesigner.Helper;
 using TouchDesigner.CustomControls;
 using TouchDesigner.Models;
@@ -13,6 +15,25 @@ namespace TouchDesigner.Views
         public TouchProjectParamsView()
         {
             InitializeComponent();
+            this.DataContextChanged += (sender, e) =>
+            {
+                if (e.OldValue is ProjectViewModel oldVm)
+                    oldVm.PropertyChanged -= ProjectVM_PropertyChanged;
+                if (e.NewValue is ProjectViewModel newVm)
+                    newVm.PropertyChanged += ProjectVM_PropertyChanged;
+            };
+        }
+
+        /// <summary>
+        /// The page combos show Project.PageContainerList, a plain list that raises nothing when a
+        /// page is added or deleted; the hub reports that, and the combos' shared view of the list
+        /// is refreshed.
+        /// </summary>
+        private void ProjectVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            object pages = (sender as ProjectViewModel)?.Project?.PageContainerList;
+            if (e.PropertyName == "PageContainerList" && pages != null)
+                CollectionViewSource.GetDefaultView(pages).Refresh();
         }
 
         /// <summary>

@@ -1,12 +1,32 @@
 using System;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using TouchDesigner.About;
 using TouchDesigner.CustomControls.FontSymbolPicker;
+using TouchDesigner.Models;
+using TouchDesigner.ViewModels;
 using Xunit;
 
 namespace TouchDesigner.Tests
 {
     public class DialogsTests
     {
+        [Fact]
+        public void SetPointListFollowsTheChosenCountWhileTheDialogIsOpen()
+        {
+            // an item's constructor touches WPF's Size: the item is taken without it, with 8 set points as Init makes them
+            TouchPageValueEditItem item = (TouchPageValueEditItem)RuntimeHelpers.GetUninitializedObject(typeof(TouchPageValueEditItem));
+            item.SetPoints = Enumerable.Range(1, 8).Select(no => new SetPointParams(no, 0, 0)).ToList();
+            SetPointsEditViewModel vm = new SetPointsEditViewModel { ModelItem = item };
+            vm.PostInit();
+            Assert.Empty(vm.ObservableSetPointList);
+
+            // the dialog's choice is SpActivePairsCode: n keeps the first n + 1 of the 8 set points
+            item.SpActivePairsCode = 3;
+
+            Assert.Equal(new[] { 1, 2, 3, 4 }, vm.ObservableSetPointList.Select(sp => sp.OrderNo));
+        }
+
         [Fact]
         public void FontSizesConvertBetweenPointsAndPixels()
         {
