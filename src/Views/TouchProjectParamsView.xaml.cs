@@ -31,8 +31,10 @@ namespace TouchDesigner.Views
         /// </summary>
         private void ProjectVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName != "PageContainerList")
+                return;
             object pages = (sender as ProjectViewModel)?.Project?.PageContainerList;
-            if (e.PropertyName == "PageContainerList" && pages != null)
+            if (pages != null)
                 CollectionViewSource.GetDefaultView(pages).Refresh();
         }
 
