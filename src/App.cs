@@ -34,8 +34,8 @@ namespace TouchDesigner
 		{
 			CultureInfo currentCulture = CultureInfo.CurrentCulture;
 
-			// Returns early when the current culture name already matches exactly, e.g. "de-DE".
-			if (currentCulture.Name.Equals(inFiveCharLang))
+			// Returns early when the current culture and UI culture names already match exactly, e.g. "de-DE".
+			if (currentCulture.Name.Equals(inFiveCharLang) && CultureInfo.CurrentUICulture.Name.Equals(inFiveCharLang))
 			{
 				return;
 			}
