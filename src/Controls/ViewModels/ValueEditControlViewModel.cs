@@ -154,7 +154,7 @@ namespace TouchDesigner.Controls.ViewModels
             this.TouchFontFile = fontFile;
             // If no file name is built, the path is just the folder, and the failing image size
             // lookup ends up in the catch below.
-            uri = new Uri(Path.Combine("pack://application:,,,/TouchFontsImages/", fontFile));
+            uri = new Uri(Path.Combine("pack://application:,,,/TouchFontsImages/", fontFile ?? String.Empty));
             try
             {
                 touchFontImageSize = ImageHelper.GetImageSize(uri);
