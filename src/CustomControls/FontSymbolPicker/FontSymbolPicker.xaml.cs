@@ -448,6 +448,7 @@ namespace TouchDesigner.CustomControls.FontSymbolPicker
 								timer.Tick += timer_Tick;
 							}
 							i = 0;
+							item_index = 0;
 							timer.Start();
 							break;
 						}
