@@ -76,7 +76,7 @@ namespace TouchDesigner.DocumentManagement
             if (IsFileAccessLocked(filePath))
                 return false;
 
-            Serializer serializer = new Serializer(filePath, Serializer.Mode.load);
+            Serializer serializer = new Serializer(filePath, Serializer.Mode.load, formatBinary);
             try
             {
                 Serialize(serializer);
@@ -433,13 +433,14 @@ namespace TouchDesigner.DocumentManagement
                 throw new ArgumentException("Wrong mode for serialization " + workMode);
             }
 
-            // File.Create truncates an existing file before writing starts.
-            using (Stream stream = File.Create(FilePath))
+            // The content is built in memory first, so an existing file is only replaced after
+            // serialization has succeeded.
+            using (MemoryStream stream = new MemoryStream())
             {
                 if (FormatBinary)
                 {
-                    // Disposing the GZipStream before the file stream flushes the compressed tail
-                    // into the file.
+                    // Disposing the GZipStream before the bytes are written flushes the compressed
+                    // tail into the stream.
                     using (GZipStream zip = new GZipStream(stream, CompressionMode.Compress))
                     {
                         // what must not be null, because its runtime type selects the
@@ -453,6 +454,7 @@ namespace TouchDesigner.DocumentManagement
                     System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(what.GetType());
                     ser.Serialize(stream, what);
                 }
+                File.WriteAllBytes(FilePath, stream.ToArray());
             }
         }
 

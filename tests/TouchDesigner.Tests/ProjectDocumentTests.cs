@@ -84,6 +84,18 @@ namespace TouchDesigner.Tests
         }
 
         [Fact]
+        public void AFailedSaveLeavesTheStoredFileAsItWas()
+        {
+            string path = Path.Combine(root, "Demo" + Globals.DocumentFileExt);
+            Directory.CreateDirectory(root);
+            File.WriteAllText(path, "<Project/>");
+
+            // XmlSerializer cannot write a dictionary, so this save fails.
+            Assert.ThrowsAny<Exception>(() => new Serializer(path, Serializer.Mode.store).Serialize(new System.Collections.Generic.Dictionary<string, string>()));
+            Assert.Equal("<Project/>", File.ReadAllText(path));
+        }
+
+        [Fact]
         public void OpeningAMissingFileFails()
         {
             TouchProjectDocument doc = NewDocument();
