@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Windows.Media;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization;
+using System.Runtime.CompilerServices;
 using System.IO;
 using System.Collections.Generic;
 
@@ -20,6 +21,12 @@ namespace TouchDesigner.Helper
         /// <param name="instance"></param>
         /// <returns></returns>
         public static T DeepClone<T>(this T instance)
+            where T : class
+        {
+            return DeepClone(instance, new Dictionary<object, object>(new ReferenceComparer()));
+        }
+
+        private static T DeepClone<T>(T instance, Dictionary<object, object> cloned)
             where T : class
         {
             // A null instance gives null.
@@ -77,7 +84,11 @@ namespace TouchDesigner.Helper
             }
             else
             {
+                object existing;
+                if (cloned.TryGetValue(instance, out existing))
+                    return (T)existing;
                 clonedObj = CreateInstance<T>(type);
+                cloned[instance] = clonedObj;
 
                 objtype = type;
                 // Walks up the BaseType chain because GetFields never returns private fields of
@@ -106,7 +117,7 @@ namespace TouchDesigner.Helper
                                 // Each reference field goes through DeepClone again. Its own
                                 // runtime type decides between the serializable path and the
                                 // field-by-field path.
-                                val = DeepClone(val);
+                                val = DeepClone(val, cloned);
                                 field1.SetValue(clonedObj, val);
                             }
                         }
@@ -140,6 +151,12 @@ namespace TouchDesigner.Helper
             else
                 return FormatterServices.GetUninitializedObject(t) as T;
 
+        }
+
+        private sealed class ReferenceComparer : IEqualityComparer<object>
+        {
+            bool IEqualityComparer<object>.Equals(object x, object y) { return ReferenceEquals(x, y); }
+            int IEqualityComparer<object>.GetHashCode(object obj) { return RuntimeHelpers.GetHashCode(obj); }
         }
 
     }
