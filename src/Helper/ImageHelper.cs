@@ -1511,9 +1511,9 @@ namespace TouchDesigner.Helper
                     cb.Close();
                 }
 
-                // An empty text leaves both totals at 0, which gives a 0-pixel size here.
-                iw = Convert.ToInt32(total_w);
-                ih = Convert.ToInt32(total_h);
+                // An empty text leaves both totals at 0, so each side is kept at least 1 pixel here.
+                iw = Math.Max(1, Convert.ToInt32(total_w));
+                ih = Math.Max(1, Convert.ToInt32(total_h));
 
                 RenderTargetBitmap b = new RenderTargetBitmap(iw, ih, 96, 96, PixelFormats.Pbgra32);  // default dpi is 96
                 b.Render(v);
