@@ -121,9 +121,18 @@ namespace TouchDesigner.Helper
             for (int j = 0; j < itemsControl.Items.Count; j++)
             {
                 ContentPresenter container = (ContentPresenter)itemsControl.ItemContainerGenerator.ContainerFromItem(itemsControl.Items[j]);
+                if (container == null || container.ContentTemplate == null)
+                    continue;
 
-
-                var item = container.ContentTemplate.FindName("Canvas", container) as UIElement;
+                UIElement item;
+                try
+                {
+                    item = container.ContentTemplate.FindName("Canvas", container) as UIElement;
+                }
+                catch (InvalidOperationException)
+                {
+                    continue;
+                }
 
                 if (item != null && item.GetType() == typeof(T))
                 {
