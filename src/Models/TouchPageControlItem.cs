@@ -267,8 +267,8 @@ namespace TouchDesigner.Models
         }
         /// <summary>
         /// Copies one source state entry into every slot up to the allowed maximum. The loop uses
-        /// GetControlStateBgImagesMaxCount rather than the list count, so a list shorter than the
-        /// maximum throws ArgumentOutOfRangeException.
+        /// GetControlStateBgImagesMaxCount, limited to the list count, so a list shorter than the
+        /// maximum only has its existing slots updated.
         /// </summary>
         public virtual void UpdateImageAndTextInfoAll(int srcIndex, TouchPageControlItem srcItem)
         {
@@ -291,7 +291,7 @@ namespace TouchDesigner.Models
             {
                 return;
             }
-            int count = GetControlStateBgImagesMaxCount();
+            int count = Math.Min(GetControlStateBgImagesMaxCount(), ImageAndTextInfoList.Count);
             if (count > 0)
             {
                 for (int i = 0; i < count; i++)
@@ -314,14 +314,14 @@ namespace TouchDesigner.Models
 
         /// <summary>
         /// True if any state has an external image file, or if a sub control has images. A null
-        /// list returns false before sub controls are checked.
+        /// list only checks the sub controls.
         /// </summary>
         public override bool ImagesUsed()
         {
             bool usedFlag = false;
             if (ImageAndTextInfoList == null)
             {
-                return false;
+                return HasSubControlWithImages();
             }
 
             foreach (ControlImageAndTextInfo bkInfo in ImageAndTextInfoList)
@@ -438,7 +438,7 @@ namespace TouchDesigner.Models
 
         /// <summary>
         /// Copies each state's external image into the project folder. Relative paths are resolved
-        /// against imageSrcPath. A null entry in the list throws here, unlike the lookups above.
+        /// against imageSrcPath. A null entry in the list is skipped, like in the lookups above.
         /// </summary>
         internal override void CopyExternalItemImages(string imageSrcPath, string dstPath)
         {
@@ -451,7 +451,10 @@ namespace TouchDesigner.Models
             for (int i = 0; i < count; i++)
             {
                 imageFilePath = null;
-                imageFilePath = ImageAndTextInfoList[i].BkImageFile;
+                if (ImageAndTextInfoList[i] != null)
+                {
+                    imageFilePath = ImageAndTextInfoList[i].BkImageFile;
+                }
                 if (!string.IsNullOrEmpty(imageFilePath))
                 {
                     AppHelper.CopyExternalImageFileToProject(AppHelper.BuildFullFilePathWithPath(imageFilePath, imageSrcPath), dstPath);
