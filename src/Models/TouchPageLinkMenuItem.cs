@@ -171,8 +171,10 @@ namespace TouchDesigner.Models
             if ((TouchPageLinkMenu0Items != null && TouchPageLinkMenu0Items.Count > 0) || (TouchPageLinkMenu1Items != null && TouchPageLinkMenu1Items.Count > 0))
                 result = new List<TouchPageControlItem>();
 
-            // An existing but empty list with the other list null reaches AddRange on a null
-            // result.
+            // With both lists empty or null there is nothing to add.
+            if (result == null)
+                return null;
+
             if (TouchPageLinkMenu0Items != null)
                 result.AddRange(TouchPageLinkMenu0Items);
 
