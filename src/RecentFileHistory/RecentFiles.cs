@@ -146,6 +146,7 @@ namespace TouchDesigner.RecentFileHistory
                 {
                     // only the specific element is to be removed; that's why we can break the loop here...
                     this.Entries.RemoveAt(index);
+                    this.ReorgOrderNo();
                     break;
                 }
             }

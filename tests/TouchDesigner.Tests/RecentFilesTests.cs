@@ -19,6 +19,10 @@ namespace TouchDesigner.Tests
 
             Assert.Equal(new[] { "d.tdp", "a.tdp", "c.tdp" }, handler.RecentFiles.Entries.Select(e => e.FilePath));
             Assert.Equal(new[] { 0, 1, 2 }, handler.RecentFiles.Entries.Select(e => e.OrderNo));
+
+            // A missing file is dropped from the list; the entries after it move up.
+            handler.RemoveFileEntry("a.tdp");
+            Assert.Equal(new object[] { 0, 1 }, handler.RecentFiles.Entries.Select(e => e.OpenParameter));
         }
     }
 }
