@@ -67,7 +67,7 @@ namespace TouchDesigner.TouchDocuments
                 string name = null;
                 if (DocumentFilePath != null)
                 {
-                    name = Path.GetDirectoryName(DocumentFilePath);
+                    name = Path.GetFileNameWithoutExtension(DocumentFilePath);
                 }
                 return name;
             }
