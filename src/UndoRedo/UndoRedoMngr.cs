@@ -347,11 +347,10 @@ namespace TouchDesigner.UndoRedo
             ChangeInfo info = _undoList.First();
 
             // Only a Delete entry holds a removed object that nothing else references, so only it
-            // is final-released. Entries of any other type are left in place, so the list can stay
-            // above the limit.
-            if (info != null && info.ChangeType == UndoRedoChangeType.Delete)
+            // is final-released. Entries of any other type are removed without a final release.
+            if (info != null)
             {
-                if (Handler != null)
+                if (Handler != null && info.ChangeType == UndoRedoChangeType.Delete)
                 {
                     if (info.IsPageInstanceChange())
                     {
