@@ -27,14 +27,24 @@ namespace TouchDesigner.ViewModelCore
         public bool CanExecute(object parameter)
         {
             // With no predicate the command can always execute. A null parameter becomes
-            // default(T). Any other value goes through Convert.ChangeType, which throws if it
-            // cannot convert, such as the string "abc" to int.
-            return _canExecute == null || _canExecute(parameter != null ? (T)Convert.ChangeType(parameter, typeof(T)) : default(T));
+            // default(T). A value that already is a T is passed as it is. Any other value goes
+            // through Convert.ChangeType, which throws if it cannot convert, such as the string
+            // "abc" to int.
+            return _canExecute == null || _canExecute(ConvertParameter(parameter));
         }
 
         public void Execute(object parameter)
         {
-            _execute(parameter != null ? (T)Convert.ChangeType(parameter, typeof(T)) : default(T));
+            _execute(ConvertParameter(parameter));
+        }
+
+        private static T ConvertParameter(object parameter)
+        {
+            if (parameter == null)
+                return default(T);
+            if (parameter is T)
+                return (T)parameter;
+            return (T)Convert.ChangeType(parameter, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
         }
 
         /// <summary>
