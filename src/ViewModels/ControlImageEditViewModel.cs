@@ -78,8 +78,8 @@ namespace TouchDesigner.ViewModels
                 SetProperty(ref controlImageAndTextInfo, value);
                 // avoid flag removal and writing status __changed__
                 initialSelItemLoad = true;
-                // Throws if the value is null, because BkImageFile is read from the new value.
-                UserBgImageFilePath = ControlImageAndTextInfo.BkImageFile;
+                // BkImageFile is read from the new value; a null value clears the path.
+                UserBgImageFilePath = ControlImageAndTextInfo != null ? ControlImageAndTextInfo.BkImageFile : null;
                 initialSelItemLoad = false;
             }
         }
