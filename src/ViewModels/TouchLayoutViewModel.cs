@@ -833,7 +833,7 @@ namespace TouchDesigner.ViewModels
                             break;
                         }
 
-                        else if (offsetYInt < 0 || offsetYInt > this.FullViewContainerSize.Height)
+                        else if (offsetYInt < 0 || offsetYInt + item.DimY > this.FullViewContainerSize.Height)
                         {
                             cancelOffsetChange = true;
                             break;
