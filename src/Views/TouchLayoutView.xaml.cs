@@ -41,6 +41,11 @@ namespace TouchDesigner.Views
         private Double dMouseCanvasOffsetY;
 
         /// <summary>
+        /// Window the key down handler is currently attached to, kept so it can be removed again.
+        /// </summary>
+        private Window keyBoardListenerWindow;
+
+        /// <summary>
         /// Guards against starting a second drag while DoDragDrop is still running; set in
         /// StartDrag and cleared on every exit path.
         /// </summary>
@@ -85,13 +90,29 @@ namespace TouchDesigner.Views
 
         internal void RegisterKeyBoardListener()
         {
-            // Registered for the Window class with handledEventsToo true, so key presses reach
-            // this handler even when a child marked them handled; every instance registers again,
-            // so the handler can run once per constructed view.
-            EventManager.RegisterClassHandler(typeof(Window),
-                                             Keyboard.KeyDownEvent,
-                                             new KeyEventHandler(KeyDownHandler),
-                                             true);
+            // Attached to the hosting window with handledEventsToo true while the view is loaded,
+            // so key presses reach this handler even when a child marked them handled.
+            Loaded += (s, e) => AttachKeyBoardListener();
+            Unloaded += (s, e) => DetachKeyBoardListener();
+        }
+
+        private void AttachKeyBoardListener()
+        {
+            DetachKeyBoardListener();
+            keyBoardListenerWindow = MyLogicalTreeHelper.FindAncestor<Window>(this);
+            if (keyBoardListenerWindow != null)
+            {
+                keyBoardListenerWindow.AddHandler(Keyboard.KeyDownEvent, new KeyEventHandler(KeyDownHandler), true);
+            }
+        }
+
+        private void DetachKeyBoardListener()
+        {
+            if (keyBoardListenerWindow != null)
+            {
+                keyBoardListenerWindow.RemoveHandler(Keyboard.KeyDownEvent, new KeyEventHandler(KeyDownHandler));
+                keyBoardListenerWindow = null;
+            }
         }
 
         internal void RegisterMouseListener()
@@ -146,8 +167,7 @@ namespace TouchDesigner.Views
 
             MoveDirection direction = MoveDirection.NoMove;
 
-            // The class handler fires for every Window, so key events from dialogs and other
-            // windows are dropped here.
+            // Only key events raised on this view's own top-level window are handled here.
             Window topparent = MyLogicalTreeHelper.FindAncestor<Window>(this);
             if ((topparent != null) && (topparent != sender))
             {
