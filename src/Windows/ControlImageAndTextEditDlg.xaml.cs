@@ -70,10 +70,9 @@ public partial class ControlImageAndTextEditDlg : Window
     #region Handle Keyboard Event
     internal void RegisterKeyBoardListener()
     {
-        // Registered on the Window class with handledEventsToo true, so this handler sees
-        // key-downs from every window, even ones already handled. KeyDownHandler has to filter
-        // them.
-        EventManager.RegisterClassHandler(typeof(Window), Keyboard.KeyDownEvent, new KeyEventHandler(KeyDownHandler), true);
+        // Registered on this dialog instance with handledEventsToo true, so this handler sees
+        // key-downs within this dialog, even ones already handled. KeyDownHandler filters them.
+        AddHandler(Keyboard.KeyDownEvent, new KeyEventHandler(KeyDownHandler), true);
     }
 
     private void KeyDownHandler(object sender, KeyEventArgs e)
@@ -82,8 +81,7 @@ public partial class ControlImageAndTextEditDlg : Window
         bool bIsTab = false;
 
 
-        // The class handler fires for all windows, so key events sent by any window other than the
-        // one found for this dialog are ignored.
+        // Key events sent by any window other than the one found for this dialog are ignored.
         Window? dlgWithOutFocus = MyLogicalTreeHelper.FindAncestor<Window>(this);
         if (dlgWithOutFocus != null && dlgWithOutFocus != sender)
         {
