@@ -21,13 +21,13 @@ namespace TouchDesigner.Windows
 
         #region KeyDown_Handler
         /// <summary>
-        /// Registers a class handler for every Window, with handledEventsToo set, so key presses
-        /// reach KeyDownHandler even when a child has already handled them. Each new dialog adds
-        /// another handler that is never removed.
+        /// Registers a handler on this dialog, with handledEventsToo set, so key presses
+        /// reach KeyDownHandler even when a child has already handled them. The handler goes
+        /// away together with the dialog.
         /// </summary>
         internal void RegisterKeyBoardListener()
         {
-            EventManager.RegisterClassHandler(typeof(Window), Keyboard.KeyDownEvent, new KeyEventHandler(this.KeyDownHandler), true);
+            this.AddHandler(Keyboard.KeyDownEvent, new KeyEventHandler(this.KeyDownHandler), true);
         }
 
         /// <summary>
@@ -40,8 +40,7 @@ namespace TouchDesigner.Windows
             Boolean OriginalIsCanvas = false;
             MoveDirection moveDir = MoveDirection.NoMove;
 
-            // The class handler fires for keys in any window, so events whose sender is not this
-            // dialog's window are ignored.
+            // Events whose sender is not this dialog's window are ignored.
             Window ancestor = MyLogicalTreeHelper.FindAncestor<Window>(this);
             if (ancestor != null && ancestor != sender)
                 return;
