@@ -81,10 +81,9 @@ namespace TouchDesigner.Windows
 
         internal void RegisterKeyBoradListener()
         {
-           // A class handler on Window sees KeyDown for every window, including already-handled
-           // events. KeyDownHandler therefore filters on sender == this. Each constructor
-           // registers again, so every ProjectWindow adds one more handler.
-           EventManager.RegisterClassHandler(typeof(Window), Keyboard.KeyDownEvent, new KeyEventHandler(this.KeyDownHandler), true);
+           // A handler on this window sees its KeyDown events, including already-handled ones.
+           // KeyDownHandler filters on sender == this. The handler goes away with the window.
+           this.AddHandler(Keyboard.KeyDownEvent, new KeyEventHandler(this.KeyDownHandler), true);
         }
         private void KeyDownHandler(object sender, KeyEventArgs e)
         {
