@@ -1778,9 +1778,9 @@ namespace TouchDesigner.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Beschreibung.
         /// </summary>
-        public static string str_Infoooo {
+        public static string str_Info {
             get {
-                return ResourceManager.GetString("str_Infoooo", resourceCulture);
+                return ResourceManager.GetString("str_Info", resourceCulture);
             }
         }
         
