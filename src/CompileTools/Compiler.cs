@@ -563,7 +563,7 @@ namespace TouchDesigner.CompileTools {
     /// Fills the 1024-byte page structure block. It must run after the image loop in PreparePage,
     /// because byte 8 holds the number of images registered for this page.
     /// </summary>
-    private void HandlePageStructuree(PageContainer page, List<int> itemsToIgnore, byte[] structureBlock) {
+    private void HandlePageStructure(PageContainer page, List<int> itemsToIgnore, byte[] structureBlock) {
       string bkImgFile = page.InternalMergedBkImageFile;
 
       int itemCount = page.ControlPageItems.Count();
@@ -585,7 +585,7 @@ namespace TouchDesigner.CompileTools {
 			structureBlock[8] = Convert.ToByte(_knownFinalPageControlImages.Count());
 			structureBlock[9] = Convert.ToByte(page.InactivityLinkPageNo);
 			
-			// A page without a merged background image throws here. ProcessTouchProjectt catches
+			// A page without a merged background image throws here. ProcessTouchProject catches
 			// that and marks the whole build failed.
 			if (!string.IsNullOrEmpty(bkImgFile)) {
         structureBlock[10] = Convert.ToByte(0);
@@ -2005,7 +2005,7 @@ namespace TouchDesigner.CompileTools {
         }
       }
       
-      HandlePageStructuree(page, controlsIntersectionIgnoreThisControlItem, pageStructure);
+      HandlePageStructure(page, controlsIntersectionIgnoreThisControlItem, pageStructure);
 
       
 
@@ -2236,7 +2236,7 @@ namespace TouchDesigner.CompileTools {
       }
     }
 
-    private void ProcessTouchProjectt() {
+    private void ProcessTouchProject() {
       HandleProjectData();
 
       if (pageList != null) {
@@ -2316,7 +2316,7 @@ namespace TouchDesigner.CompileTools {
       preparationdOk = RefreshOutputDirectories();
       // doRun can already be false if Stop was called before this point.
       if (doRun & preparationdOk) {
-        ProcessTouchProjectt();
+        ProcessTouchProject();
         ExportProjectStructureInfo();
         if (this.BuildOk) {
           // Cleanup runs only after a successful build, so the used-image sets cover every page.

@@ -97,7 +97,7 @@ namespace TouchDesigner.CompileTools
 
         public const string Export_FileExt = ".dat";      //< export file extension used in project directory "images" and "touch".   
 
-        public const string Project_Export_Filee = "s";   //< export file name for project data used in project directory "touch"    
+        public const string Project_Export_File = "s";   //< export file name for project data used in project directory "touch"    
         /// <summary>
         /// String.Format fills {0} with the page number, e.g. page 12 gives "p12". With ".dat"
         /// added, such names match ExportPageFileFilter.
@@ -531,7 +531,7 @@ namespace TouchDesigner.CompileTools
         PrirorioTagAktivDisplayHelligkeit = 117,      ///< - [U8]
         PrirorioNachtNormalDisplayHelligkeit = 118,   ///< - [U8]
         PrirorioNachtAktivDisplayHelligkeit = 119,    ///< - [U8]
-        PrirorioDisplayHelligkeitAktivTimee = 120,    ///< - [U8]
+        PrirorioDisplayHelligkeitAktivTime = 120,    ///< - [U8]
         FunctionAx5 = 121,          ///< - [U8]
         SpecialPageNo = 122,        ///< - [U8]
         Reserve_dh3 = 123,          ///< - [U8] not used
@@ -602,10 +602,10 @@ namespace TouchDesigner.CompileTools
     internal enum LnkBtnPos
     {
         /// <summary>
-        /// Offsets include the 8-byte control header, so Pwdd at 8 is the first byte after
+        /// Offsets include the 8-byte control header, so Pwd at 8 is the first byte after
         /// CtrlType.
         /// </summary>
-        Pwdd = 0 + 8,//					///< - [U16] password value or password entry code
+        Pwd = 0 + 8,//					///< - [U16] password value or password entry code
         Reserve_Pwd = 2 + 8,			///< - [U16]
 
         Reserve1_16 = 4 + 8,      ///<

@@ -1525,7 +1525,7 @@ namespace TouchDesigner.Helper
         /// The bitmap is sized to the text plus the outline pen and the margins. The width leaves
         /// out the leading overhang, and the start point follows the alignment.
         /// </summary>
-        public static RenderTargetBitmap RenderTextOntoSelfSizedBitmappppppppp(string text, 
+        public static RenderTargetBitmap RenderTextOntoSelfSizedBitmap(string text, 
             double dpiX, double dpiY,
             string fontFamilyName, double em_size, System.Windows.TextAlignment text_align,
             Brush bg_brush,

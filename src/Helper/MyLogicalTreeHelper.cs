@@ -207,7 +207,7 @@ namespace TouchDesigner.Helper
         /// Same search as FindUIElementItemsControlDataContext, but the key is the model behind the
         /// item's ItemViewModelBase.
         /// </summary>
-        public static DependencyObject FindUIElementItemsControlModel<T>(ItemsControl itemsControl, Models.TouchPageItem itemm)
+        public static DependencyObject FindUIElementItemsControlModel<T>(ItemsControl itemsControl, Models.TouchPageItem modelItem)
             where T : class
         {
             DependencyObject uiElement = null;
@@ -240,7 +240,7 @@ namespace TouchDesigner.Helper
                         
                         // Casting both sides to object keeps any == overload out, so this is a
                         // pure reference comparison.
-                        if (viewModel != null && (object)viewModel.GetModel() == (object)itemm)
+                        if (viewModel != null && (object)viewModel.GetModel() == (object)modelItem)
                         {
                             uiElement = fElement;
                             break;

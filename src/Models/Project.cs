@@ -438,12 +438,12 @@ namespace TouchDesigner.Models
         }
         #endregion Constructor
 
-        #region Methods for Pagee handling
+        #region Methods for Page handling
 
         internal String BuildDefaultPageName( int pageNo )
         { return "Seite" + " " + pageNo; }
         
-        internal PageContainer CreateTouchPagee()
+        internal PageContainer CreateTouchPage()
         {
             PageContainer newPage = null;
 
@@ -465,7 +465,7 @@ namespace TouchDesigner.Models
             }
         }
 
-        internal PageContainer CopyTouchPagee(PageContainer srcPage)
+        internal PageContainer CopyTouchPage(PageContainer srcPage)
         {
             PageContainer copyPage = null;
 
@@ -495,7 +495,7 @@ namespace TouchDesigner.Models
         /// Returns false for null or for a page not in the list. The change is raised only when a
         /// page was really removed.
         /// </summary>
-        internal bool DeletePagee(PageContainer page)
+        internal bool DeletePage(PageContainer page)
         {
             bool success = false;
 
@@ -620,7 +620,7 @@ namespace TouchDesigner.Models
             return freePageNo;
         }
 
-        #endregion Methods for Pagee handling
+        #endregion Methods for Page handling
 
 
         /* PROPERTY CHANGED EVENT MANAGERS */

@@ -482,7 +482,7 @@ namespace TouchDesigner.ViewModels
             if (Project == null)
                 return;
 
-            PageContainer page = Project.CreateTouchPagee();
+            PageContainer page = Project.CreateTouchPage();
             if (page == null)
                 return;
 
@@ -492,7 +492,7 @@ namespace TouchDesigner.ViewModels
 
         public void DeleteTouchPage(PageContainer page)
         {
-            if (Project == null || !Project.DeletePagee(page))
+            if (Project == null || !Project.DeletePage(page))
                 return;
 
             undoRedoMngr.AddUndoObject(page, UndoRedoChangeType.Delete);
@@ -535,7 +535,7 @@ namespace TouchDesigner.ViewModels
             PageContainer lastPage = null;
             foreach (PageContainer srcPage in store.Store.OfType<PageContainer>())
             {
-                PageContainer page = Project.CopyTouchPagee(srcPage);
+                PageContainer page = Project.CopyTouchPage(srcPage);
                 if (page == null)
                     break;
                 undoRedoMngr.AddUndoObject(page, UndoRedoChangeType.Add);
@@ -740,7 +740,7 @@ namespace TouchDesigner.ViewModels
                 PageContainer page = info.Page;
                 if (restore)
                     Project.RestorePageEntry(page);
-                else if (!Project.DeletePagee(page))
+                else if (!Project.DeletePage(page))
                     return false;
                 OnPageListChanged(restore ? page : (SelectedPage == page ? Project.GetFirstPage() : SelectedPage));
                 return true;
@@ -1279,7 +1279,7 @@ namespace TouchDesigner.ViewModels
         /// <summary>
         /// The page view follows the project's page; a page that it reports selects that page.
         /// </summary>
-        public void TouchPageVM_PropertyChangedd(object sender, PropertyChangedEventArgs e)
+        public void TouchPageVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             TouchPageViewModel pageVm = sender as TouchPageViewModel;
             if (pageVm != null && e.PropertyName == "SelectedPage" && pageVm.SelectedPage != null)

@@ -1325,7 +1325,7 @@ namespace TouchDesigner.ViewModels
         /// RequestFocus at the end, which LoadPageControlItems suppresses so it can raise it once
         /// after all types.
         /// </summary>
-        internal void LoadControlCollectionn(PageContainer page, ControlItemType controlType, Boolean initial)
+        internal void LoadControlCollection(PageContainer page, ControlItemType controlType, Boolean initial)
         {
             List<TouchPageControlItem> items;
             Type itemType = null;
@@ -1755,7 +1755,7 @@ namespace TouchDesigner.ViewModels
             // doing anything.
             foreach (ControlItemType controlItemTypeConst in Enum.GetValues(typeof(ControlItemType)))
             {
-                this.LoadControlCollectionn(page, controlItemTypeConst, true);
+                this.LoadControlCollection(page, controlItemTypeConst, true);
             }
 
             this.RequestFocus(this, null);            
@@ -2093,7 +2093,7 @@ namespace TouchDesigner.ViewModels
 
         #region Priority Item Selction
 
-        private void ClearSelectedItemBorderr()
+        private void ClearSelectedItemBorder()
         {
             if (this.SelectedItemVm != null)
             {
@@ -2120,7 +2120,7 @@ namespace TouchDesigner.ViewModels
         /// </summary>
         internal void ClearAllItemBorderAndSelection()
         {
-            this.ClearSelectedItemBorderr();
+            this.ClearSelectedItemBorder();
 
             this.ClearMultiSelection();
 
@@ -2825,7 +2825,7 @@ namespace TouchDesigner.ViewModels
                             try
                             {
                                 changedControlItemCollection = (ControlItemType)Enum.Parse(typeof(ControlItemType), sChangedProperty);
-                                this.LoadControlCollectionn(itemPage, changedControlItemCollection, false);
+                                this.LoadControlCollection(itemPage, changedControlItemCollection, false);
                             }
                             catch (Exception exc)
                             {
@@ -2995,7 +2995,7 @@ namespace TouchDesigner.ViewModels
         /// This sets the group border brush for the static or control layer of the clicked border.
         /// It then applies the single-selection or group-selection brush to the clicked item.
         /// </summary>
-        internal void UpdateUIBorderSelectionn(Canvas canvas, Border border, Boolean multiSelection)
+        internal void UpdateUIBorderSelection(Canvas canvas, Border border, Boolean multiSelection)
         {
             Boolean isStaticItem = false;
             Boolean isControlItem = false;
@@ -3031,7 +3031,7 @@ namespace TouchDesigner.ViewModels
                 if (multiSelection == false && IsMultiSelection() == false)
                 {
                     // Deactivate last selected non multiselection item
-                    this.ClearSelectedItemBorderr();
+                    this.ClearSelectedItemBorder();
                 }
                 
 
@@ -3228,7 +3228,7 @@ namespace TouchDesigner.ViewModels
                 {
                     this.ClearAllItemBorderAndSelection();
 
-                    this.UpdateUIBorderSelectionn(null, null, false);
+                    this.UpdateUIBorderSelection(null, null, false);
                 }
 
                 return;
@@ -3256,7 +3256,7 @@ namespace TouchDesigner.ViewModels
                     {
                         this.ClearAllItemBorderAndSelection();
 
-                        this.UpdateUIBorderSelectionn(null, null, false);
+                        this.UpdateUIBorderSelection(null, null, false);
                     }
 
                     e.Handled = true;
@@ -3333,7 +3333,7 @@ namespace TouchDesigner.ViewModels
 
 
             // Everything above only prepared the click. The actual selection change happens here.
-            this.UpdateUIBorderSelectionn(sendCanvas, border, multiSelection);
+            this.UpdateUIBorderSelection(sendCanvas, border, multiSelection);
 
 
             // After a multi-select click the single selection is dropped, so copy, delete and move
@@ -3346,7 +3346,7 @@ namespace TouchDesigner.ViewModels
 
         /// <summary>
         /// This tracks which item group, static or control, last got a group border.
-        /// UpdateUIBorderSelectionn uses it to toggle the group highlight.
+        /// UpdateUIBorderSelection uses it to toggle the group highlight.
         /// </summary>
         private enum LastSelectedItemType : int
         {

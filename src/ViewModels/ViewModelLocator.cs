@@ -8,7 +8,7 @@ namespace TouchDesigner.ViewModels
     /// This class contains references to all the view models in the
     /// application and provides an entry point for the bindings.
     /// </summary>
-    internal class ViewModelLocatorrr : IDisposable
+    internal class ViewModelLocator : IDisposable
     {
         /// <summary>
         /// Used only as the target for the design-mode query.
@@ -20,7 +20,7 @@ namespace TouchDesigner.ViewModels
 
         }
 
-        public ViewModelLocatorrr()
+        public ViewModelLocator()
         {
         }
 
@@ -28,12 +28,12 @@ namespace TouchDesigner.ViewModels
         /// Returns null when the application resources hold no "Locator" entry, or one of another
         /// type.
         /// </summary>
-        public static ViewModelLocatorrr Instance
+        public static ViewModelLocator Instance
         {
             get
             {
                 object locator = Application.Current.Resources["Locator"];
-                return locator as ViewModelLocatorrr;
+                return locator as ViewModelLocator;
             }
         }
 

@@ -335,7 +335,7 @@ namespace TouchDesigner.Views
             if (selectedBorder != null)
             {
                 //don't request focus
-                viewModel.UpdateUIBorderSelectionn(canvas, selectedBorder, false);
+                viewModel.UpdateUIBorderSelection(canvas, selectedBorder, false);
 
                 // Canvas is not focusable by default; it has to be made focusable before Focus()
                 // can succeed, so the arrow keys reach the selection.

@@ -465,7 +465,7 @@ namespace TouchDesigner.Windows
 
                     if (pageVm != null)
                     {
-                        pageVm.PropertyChanged += vm.TouchPageVM_PropertyChangedd;
+                        pageVm.PropertyChanged += vm.TouchPageVM_PropertyChanged;
                         vm.PropertyChanged += pageVm.ProjectVM_PropertyChanged;
                     }
 

@@ -50,7 +50,7 @@ namespace TouchDesigner.Tests
             TouchProjectDocument doc = NewDocument();
             doc.OnNewDocument(null);
             doc.Project.PanelProjectName = "Demo";
-            PageContainer page = doc.Project.CreateTouchPagee();
+            PageContainer page = doc.Project.CreateTouchPage();
             page.Name = "Start";
             string path = Path.Combine(root, "Demo" + Globals.DocumentFileExt);
             Directory.CreateDirectory(root);

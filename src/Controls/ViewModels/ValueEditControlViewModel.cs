@@ -150,7 +150,7 @@ namespace TouchDesigner.Controls.ViewModels
             item = ModelItem as TouchPageValueEditItem;
             if (item == null)
                 return;
-            fontFile = BuildTouchFontFileNamee();
+            fontFile = BuildTouchFontFileName();
             this.TouchFontFile = fontFile;
             // If no file name is built, the path is just the folder, and the failing image size
             // lookup ends up in the catch below.
@@ -211,7 +211,7 @@ namespace TouchDesigner.Controls.ViewModels
         /// The file name is the core name for the font number plus the alignment word and ".png";
         /// it is null when the font number is outside the list.
         /// </summary>
-        internal String BuildTouchFontFileNamee()
+        internal String BuildTouchFontFileName()
         {
             String fileNamePath = null;
             String alignStr;
