@@ -533,7 +533,7 @@ namespace TouchDesigner.Windows
             }
         }
 
-        private void SaveDocument(bool saveAs)
+        private bool SaveDocument(bool saveAs)
         {
             TouchProjectDocument doc = null;
 
@@ -548,7 +548,7 @@ namespace TouchDesigner.Windows
 
             if (doc == null)
             {
-                return;
+                return false;
             }
 
             projectFilePath = doc?.DocumentFilePath;
@@ -577,7 +577,7 @@ namespace TouchDesigner.Windows
             {
                 srcPath = this.OpenFileDialog(projectFilePath, true);
                 if (String.IsNullOrEmpty(srcPath))
-                    return;
+                    return false;
             }
             else
                 srcPath = projectFilePath;
@@ -607,7 +607,9 @@ namespace TouchDesigner.Windows
                     string srcProjDirPath = doc.ProjectPath;
                     this.AsyncPostSaveAsCopy(doc, dstPath, srcProjDirPath);
                 }
+                return true;
             }
+            return false;
         }
 
         private void CloseDocument()
@@ -748,12 +750,16 @@ namespace TouchDesigner.Windows
 
             result = MessageBox.Show(TouchDesigner.Properties.Resources.str_Anderungen_speichern + "?", cap, 
                                      MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.Yes);
-            // Both Yes and No fall through to mark the project saved and close the window. That
-            // way OnClosing no longer cancels. Only Cancel resets the flag and keeps the window
-            // open.
+            // A successful save (Yes) and No fall through to mark the project saved and close the
+            // window. That way OnClosing no longer cancels. Cancel, or a save that is cancelled or
+            // fails, resets the flag and keeps the window open.
             if (result == MessageBoxResult.Yes)
             {
-                this.SaveDocument(false);
+                if (!this.SaveDocument(false))
+                {
+                    this.saveChangedInProgress = false;
+                    return;
+                }
             }
             else if (result == MessageBoxResult.No)
             {
