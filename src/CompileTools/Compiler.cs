@@ -1951,8 +1951,9 @@ namespace TouchDesigner.CompileTools {
             
             invalidPos = false;
 
-            // A control reaching past the panel size is left out entirely: not numbered, not
-            // written, and its images are not converted.
+            // A control reaching past the panel size is left out: not numbered, not written, and
+            // its images are not converted. They are still registered as used, so the cleanup
+            // keeps them.
             if ((x + w) > maxX || x < 0) {
               invalidPos = true;
             }
@@ -1968,6 +1969,7 @@ namespace TouchDesigner.CompileTools {
               }
               exc = string.Format("{0} / {1} - Control at least partial outside of the touch area - will be ignored", page.Name, controlStr);
               this.AddWarning(exc);
+              CollectControlImageFiles(item, controlImageFiles);
             } else {
               CollectControlImageFiles(item, controlImageFiles);
               foreach (string file in controlImageFiles) {
@@ -2242,9 +2244,10 @@ namespace TouchDesigner.CompileTools {
       if (pageList != null) {
         try {
           foreach (PageContainer page in pageList) {
-            // Stop takes effect between pages. A page already started finishes.
+            // Stop takes effect between pages. A page already started finishes; the build is not
+            // OK, so the cleanup does not run.
             if (this.doRun == false) {
-              break;
+              return;
             }
             
             PreparePage(page);
