@@ -68,8 +68,8 @@ namespace TouchDesigner.Controls.ViewModels
         {
                 if (ModelItem == null)
                     return;
-                // A DimY of 0 makes the ratio infinite or NaN, and Convert.ToInt32 then throws in
-                // UpdateDimX and UpdateDimY.
+                // A DimY of 0 makes the ratio infinite or NaN; UpdateDimX and UpdateDimY then
+                // leave the size alone.
                 AspectRatio = (double)ModelItem.DimX / (double)ModelItem.DimY;
             }
 
@@ -77,7 +77,7 @@ namespace TouchDesigner.Controls.ViewModels
         {
                 if (ModelItem == null)
                     return;
-                if (!LockAspectRatio)
+                if (!LockAspectRatio || !double.IsFinite(AspectRatio) || AspectRatio <= 0)
                     return;
                 // Writing DimX fires DimX again and recomputes DimY; it stops once the rounded
                 // values no longer change.
@@ -88,7 +88,7 @@ namespace TouchDesigner.Controls.ViewModels
         {
                 if (ModelItem == null)
                     return;
-                if (!LockAspectRatio)
+                if (!LockAspectRatio || !double.IsFinite(AspectRatio) || AspectRatio <= 0)
                     return;
                 ModelItem.DimY = Convert.ToInt32(ModelItem.DimX / AspectRatio);
             }
