@@ -1961,6 +1961,7 @@ namespace TouchDesigner.CompileTools {
               invalidPos = true;
             }
 
+            CollectControlImageFiles(item, controlImageFiles);
             if (invalidPos) {
               controlsIntersectionIgnoreThisControlItem.Add(item.UniqueId);
               controlStr = item.Name;
@@ -1969,9 +1970,7 @@ namespace TouchDesigner.CompileTools {
               }
               exc = string.Format("{0} / {1} - Control at least partial outside of the touch area - will be ignored", page.Name, controlStr);
               this.AddWarning(exc);
-              CollectControlImageFiles(item, controlImageFiles);
             } else {
-              CollectControlImageFiles(item, controlImageFiles);
               foreach (string file in controlImageFiles) {
                 HandleFinalImage(file, dir, allInOneBlobStream);
               }
